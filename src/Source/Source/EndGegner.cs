@@ -1,4 +1,5 @@
 using Heartblood.Source;
+using Menu = Heartblood.Source.Menu;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;

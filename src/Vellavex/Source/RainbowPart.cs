@@ -69,7 +69,7 @@ namespace Vellavex.Source
                     index += 6;
                 }
 
-            indexbuffer = new IndexBuffer(p_graphics, typeof(short), numPrimitives * 3, BufferUsage.WriteOnly);
+            indexbuffer = new IndexBuffer(p_graphics, IndexElementSize.SixteenBits, numPrimitives * 3, BufferUsage.WriteOnly);
             indexbuffer.SetData(indices);
 
             effect = p_content.Load<Effect>("Shader\\RainbowTale");

@@ -1,5 +1,4 @@
 using Heartblood.Source;
-using Heartblood.Source.Damage;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Heartblood.Source;
 using Heartblood.Source.Menu;
 
 namespace Vellavex.Source.Screens
@@ -86,10 +87,10 @@ namespace Vellavex.Source.Screens
             m_BS_multiply.ColorDestinationBlend = Blend.SourceColor;
             m_BS_multiply.AlphaDestinationBlend = Blend.SourceColor;
 
-            m_PB_rematch = new Source.VellavexPictureButton(Game1.s_SF_buttonImages, "0", "Rematch");
-            m_PB_showHighscores = new Source.VellavexPictureButton(Game1.s_SF_buttonImages, "2", "Show Highscores");
-            m_PB_newHighscore = new Source.VellavexPictureButton(Game1.s_SF_buttonImages, "2", "!!!New Highscore!!!");
-            m_PB_backToMain = new Source.VellavexPictureButton(Game1.s_SF_buttonImages, "3", "Back To Main");
+            m_PB_rematch = new VellavexPictureButton(Game1.s_SF_buttonImages, "0", "Rematch");
+            m_PB_showHighscores = new VellavexPictureButton(Game1.s_SF_buttonImages, "2", "Show Highscores");
+            m_PB_newHighscore = new VellavexPictureButton(Game1.s_SF_buttonImages, "2", "!!!New Highscore!!!");
+            m_PB_backToMain = new VellavexPictureButton(Game1.s_SF_buttonImages, "3", "Back To Main");
         }
 
 		public override void Initialize()

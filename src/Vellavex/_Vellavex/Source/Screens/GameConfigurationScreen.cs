@@ -228,6 +228,8 @@ namespace Vellavex.Source.Screens
 
             WinningCondition.SetWinningCondition(m_WC_winningCondition, 0);
 
+            ((IntroScreen)m_LSc_forward[1]).m_b_skipIntro = m_b_skipIntro;
+            m_b_skipIntro = false;
             m_SM_ScreenManager.SetCurrentScreen(m_LSc_forward[1]);
         }
 
