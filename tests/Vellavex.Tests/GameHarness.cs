@@ -21,6 +21,8 @@ namespace Vellavex.Tests
         private static readonly BlockingCollection<Action> s_queue = new BlockingCollection<Action>();
         private static readonly MethodInfo s_setKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
         private static TimeSpan s_total;
+        private static Game1 s_G_game;
+        private static Screen s_SC_title;
 
         static GameHarness()
         {
@@ -33,6 +35,7 @@ namespace Vellavex.Tests
             t_thread.Start();
         }
 
+        /// <summary>Runs the test on the game thread with the one game, which starts again from its title screen.</summary>
         public static void Run(Action<ScreenManager> p_test)
         {
             Exception t_error = null;
@@ -42,12 +45,15 @@ namespace Vellavex.Tests
                 {
                     try
                     {
-                        using (Game1 t_game = new Game1())
+                        if (s_G_game == null)
                         {
-                            t_game.RunOneFrame();
-                            SetKeys();
-                            p_test(ScreenManager.s_SM_screenManager);
+                            s_G_game = new Game1();
+                            s_G_game.RunOneFrame();
+                            s_SC_title = ScreenManager.s_SM_screenManager.CurrentScreen;
                         }
+                        SetKeys();
+                        ScreenManager.s_SM_screenManager.SetCurrentScreen(s_SC_title);
+                        p_test(ScreenManager.s_SM_screenManager);
                     }
                     catch (Exception e)
                     {

@@ -77,6 +77,7 @@ namespace Vellavex
             #endregion
 
             #region Shared art
+            m_SM_screenManager = new ScreenManager(Content, GraphicsDevice, 1280, 720);
             PaperBackground.LoadTexture(Content);
             PaperScrollAnimation.LoadTextures(Content);
             MidgroundPlane.LoadTextures(Content);
@@ -98,11 +99,14 @@ namespace Vellavex
             Waterfall.Effect = Content.Load<Effect>("Shader\\Waterfall");
             Waterfall.WaterDisplacement = Content.Load<Texture2D>("Textures\\Waterfall\\waterDisplacement");
             Waterfall.InitializeParticles(Content);
+            Waterfall.Effect.Parameters["DisplacementTexture"].SetValue(Waterfall.WaterDisplacement);
+            Waterfall.Effect.Parameters["GradientTexture"].SetValue(Waterfall.s_SS_verlauf.Texture);
 
             Glowworm.s_T_textureAlpha = Content.Load<Texture2D>("Textures\\Glowworm\\glowwormAlpha");
             Glowworm.s_T_textureGlow = Content.Load<Texture2D>("Textures\\Glowworm\\glowwormGlow");
             Glowworm.s_T_textureLight = Content.Load<Texture2D>("Textures\\Glowworm\\glowwormLight");
             Glowworm.s_E_effect = Content.Load<Effect>("Shader\\GlowwormLight");
+            Glowworm.s_E_effect.Parameters["AlphaTexture"].SetValue(Glowworm.s_T_textureAlpha);
             ComboCloud.s_T_texture = Content.Load<Texture2D>("Textures\\ComboCloud\\comboCloud");
             VellavexMainMenuScreen.s_T_savingDisabled = Content.Load<Texture2D>("Textures\\Menu\\savingDisabled");
             VellavexMainMenuScreen.s_T_noSavingInDemo = Content.Load<Texture2D>("Textures\\Menu\\noSavingInDemo");
@@ -112,7 +116,6 @@ namespace Vellavex
             #endregion
 
             #region Screens
-            m_SM_screenManager = new ScreenManager(Content, GraphicsDevice, 1280, 720);
 
             VellavexLogoScreen t_logo = new VellavexLogoScreen(m_SM_screenManager);
             VellavexMainMenuScreen t_mainMenu = new VellavexMainMenuScreen(m_SM_screenManager, GraphicsDevice);
