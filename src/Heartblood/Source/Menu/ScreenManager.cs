@@ -83,6 +83,7 @@ namespace Heartblood.Source.Menu
 
         public void Draw()
         {
+            m_GD_graphics.Clear(Color.Black);
             m_SB_spriteBatch.Begin();
             m_SC_current.Draw(m_SB_spriteBatch, m_GD_graphics);
             m_SB_spriteBatch.End();
