@@ -7,6 +7,8 @@ using System.Threading;
 using Heartblood.Source.Menu;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Vellavex.Source.Screens;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -53,6 +55,7 @@ namespace Vellavex.Tests
                         }
                         SetKeys();
                         ScreenManager.s_SM_screenManager.SetCurrentScreen(s_SC_title);
+                        ResetSharedState();
                         p_test(ScreenManager.s_SM_screenManager);
                     }
                     catch (Exception e)
@@ -71,17 +74,34 @@ namespace Vellavex.Tests
                 ExceptionDispatchInfo.Capture(t_error).Throw();
         }
 
+        /// <summary>
+        /// The one game is shared by all tests: what an earlier test left of the menu (its panel and selection)
+        /// is put back as a new player finds it, so that no test depends on the order they run in.
+        /// </summary>
+        private static void ResetSharedState()
+        {
+            VellavexMainMenuScreen t_menu = (VellavexMainMenuScreen)Get<List<Screen>>(s_SC_title, "m_LSc_forward")[0];
+            t_menu.m_PS_pausedState = VellavexMainMenuScreen.PausedState.NotDecided;
+            Set(t_menu, "m_b_paused", false);
+            List<ButtonHeartblood> t_options = Get<List<ButtonHeartblood>>(t_menu, "m_LB_options");
+            for (int i = 0; i < t_options.Count; i++)
+                t_options[i].IsSelected = i == 0;
+            Set(t_menu, "m_i_selectedOption", 0);
+        }
+
         public static void SetKeys(params Keys[] p_keys)
         {
             s_setKeys.Invoke(null, new object[] { new List<Keys>(p_keys) });
         }
 
-        /// <summary>One frame of p_milliseconds with these keys held: input, update, audio and draw.</summary>
+        /// <summary>One frame of p_milliseconds with these keys held, as Game.Tick runs it: the framework's dispatcher
+        /// (which hands finished sound instances back to their pool), input, update, audio and draw.</summary>
         public static void Frame(ScreenManager p_manager, double p_milliseconds = 16, params Keys[] p_keys)
         {
             SetKeys(p_keys);
             TimeSpan t_elapsed = TimeSpan.FromMilliseconds(p_milliseconds);
             s_total += t_elapsed;
+            FrameworkDispatcher.Update();
             p_manager.Update(new GameTime(s_total, t_elapsed));
             Game1.engine.Update();
             p_manager.Draw();
@@ -92,6 +112,39 @@ namespace Vellavex.Tests
         {
             Frame(p_manager, 16, p_key);
             Frame(p_manager, 16);
+        }
+
+        /// <summary>Title screen past its logos, Enter: nobody is signed in, so it hands over to the main menu.</summary>
+        public static VellavexMainMenuScreen TitleToMenu(ScreenManager p_manager)
+        {
+            Frame(p_manager, 6000);
+            Frame(p_manager, 6000);
+            Frame(p_manager, 6000);
+            Press(p_manager, Keys.Enter);
+            Assert.True(FramesUntil(p_manager, () => p_manager.CurrentScreen is VellavexMainMenuScreen, 10));
+            return (VellavexMainMenuScreen)p_manager.CurrentScreen;
+        }
+
+        /// <summary>A field of the object or of its base types, private ones included, for state that nothing else shows.</summary>
+        public static FieldInfo Field(object p_object, string p_name)
+        {
+            for (Type t_type = p_object.GetType(); t_type != null; t_type = t_type.BaseType)
+            {
+                FieldInfo t_field = t_type.GetField(p_name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (t_field != null)
+                    return t_field;
+            }
+            throw new MissingFieldException(p_name);
+        }
+
+        public static T Get<T>(object p_object, string p_name)
+        {
+            return (T)Field(p_object, p_name).GetValue(p_object);
+        }
+
+        public static void Set(object p_object, string p_name, object p_value)
+        {
+            Field(p_object, p_name).SetValue(p_object, p_value);
         }
 
         /// <summary>Runs frames until the condition holds or p_maxFrames frames have passed.</summary>

@@ -15,40 +15,22 @@ namespace Vellavex.Tests
     {
         #region Helpers
 
-        private static T Get<T>(object p_object, string p_field)
-        {
-            return (T)p_object.GetType().GetField(p_field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(p_object);
-        }
-
-        private static void Set(object p_object, string p_field, object p_value)
-        {
-            p_object.GetType().GetField(p_field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(p_object, p_value);
-        }
-
         private static string State(object p_screen)
         {
-            return Get<object>(p_screen, "m_S_state").ToString();
+            return GameHarness.Get<object>(p_screen, "m_S_state").ToString();
         }
 
         private static string[] Options(VellavexMainMenuScreen p_menu)
         {
-            return Get<List<ButtonHeartblood>>(p_menu, "m_LB_options").ConvertAll(b => Get<string>(b, "m_s_text")).ToArray();
+            return GameHarness.Get<List<ButtonHeartblood>>(p_menu, "m_LB_options").ConvertAll(b => GameHarness.Get<string>(b, "m_s_text")).ToArray();
         }
 
         private static void Select(VellavexMainMenuScreen p_menu, int p_option)
         {
-            List<ButtonHeartblood> t_options = Get<List<ButtonHeartblood>>(p_menu, "m_LB_options");
+            List<ButtonHeartblood> t_options = GameHarness.Get<List<ButtonHeartblood>>(p_menu, "m_LB_options");
             for (int i = 0; i < t_options.Count; i++)
                 t_options[i].IsSelected = i == p_option;
-            Set(p_menu, "m_i_selectedOption", p_option);
-        }
-
-        /// <summary>Enter on the title screen; nobody is signed in, so the logo screen hands over to the menu.</summary>
-        private static VellavexMainMenuScreen OpenMenu(ScreenManager p_manager)
-        {
-            GameHarness.Press(p_manager, Keys.Enter);
-            Assert.True(GameHarness.FramesUntil(p_manager, () => p_manager.CurrentScreen is VellavexMainMenuScreen, 10));
-            return (VellavexMainMenuScreen)p_manager.CurrentScreen;
+            GameHarness.Set(p_menu, "m_i_selectedOption", p_option);
         }
 
         /// <summary>Opens the menu with its panel in p_state and the first option selected; puts the menu back as it was.</summary>
@@ -56,13 +38,13 @@ namespace Vellavex.Tests
         {
             GameHarness.Run(p_manager =>
             {
-                VellavexMainMenuScreen t_menu = OpenMenu(p_manager);
-                bool t_paused = Get<bool>(t_menu, "m_b_paused");
+                VellavexMainMenuScreen t_menu = GameHarness.TitleToMenu(p_manager);
+                bool t_paused = GameHarness.Get<bool>(t_menu, "m_b_paused");
                 VellavexMainMenuScreen.PausedState t_state = t_menu.m_PS_pausedState;
-                int t_selected = Get<int>(t_menu, "m_i_selectedOption");
+                int t_selected = GameHarness.Get<int>(t_menu, "m_i_selectedOption");
                 try
                 {
-                    Set(t_menu, "m_b_paused", false);
+                    GameHarness.Set(t_menu, "m_b_paused", false);
                     t_menu.m_PS_pausedState = p_state;
                     Select(t_menu, 0);
                     p_test(p_manager, t_menu);
@@ -71,7 +53,7 @@ namespace Vellavex.Tests
                 {
                     Guide.SimulateTrialMode = true;
                     p_manager.SetCurrentScreen(t_menu);
-                    Set(t_menu, "m_b_paused", t_paused);
+                    GameHarness.Set(t_menu, "m_b_paused", t_paused);
                     t_menu.m_PS_pausedState = t_state;
                     Select(t_menu, t_selected);
                 }
@@ -87,13 +69,13 @@ namespace Vellavex.Tests
             {
                 GameHarness.Frame(p_manager);
                 GameHarness.Frame(p_manager, 500);
-                Assert.True(Get<bool>(p_menu, "m_b_paused"));
+                Assert.True(GameHarness.Get<bool>(p_menu, "m_b_paused"));
                 Assert.Equal(VellavexMainMenuScreen.PausedState.HandleInput, p_menu.m_PS_pausedState);
 
                 GameHarness.Press(p_manager, Keys.Enter);
                 Assert.IsType<VellavexLogoScreen>(p_manager.CurrentScreen);
 
-                Assert.Same(p_menu, OpenMenu(p_manager));
+                Assert.Same(p_menu, GameHarness.TitleToMenu(p_manager));
                 p_menu.m_PS_pausedState = VellavexMainMenuScreen.PausedState.NotDecided; // as the logo screen does for a signed-in gamer
                 GameHarness.Frame(p_manager);
                 GameHarness.Frame(p_manager, 500);
@@ -101,7 +83,7 @@ namespace Vellavex.Tests
                 GameHarness.Press(p_manager, Keys.Enter);
                 Assert.Equal(VellavexMainMenuScreen.PausedState.Continue, p_menu.m_PS_pausedState);
                 GameHarness.Frame(p_manager, 500);
-                Assert.False(Get<bool>(p_menu, "m_b_paused"));
+                Assert.False(GameHarness.Get<bool>(p_menu, "m_b_paused"));
                 Assert.Same(p_menu, p_manager.CurrentScreen);
             });
         }
@@ -118,10 +100,10 @@ namespace Vellavex.Tests
                 Assert.Equal("Menu", State(p_menu));
 
                 GameHarness.Press(p_manager, Keys.Up);
-                Assert.Equal(6, Get<int>(p_menu, "m_i_selectedOption"));
+                Assert.Equal(6, GameHarness.Get<int>(p_menu, "m_i_selectedOption"));
                 GameHarness.Press(p_manager, Keys.Down);
                 GameHarness.Press(p_manager, Keys.Down);
-                Assert.Equal(1, Get<int>(p_menu, "m_i_selectedOption"));
+                Assert.Equal(1, GameHarness.Get<int>(p_menu, "m_i_selectedOption"));
                 GameHarness.Press(p_manager, Keys.Up);
 
                 GameHarness.Press(p_manager, Keys.Enter);
@@ -144,15 +126,15 @@ namespace Vellavex.Tests
                 Select(p_menu, 5);
                 GameHarness.Press(p_manager, Keys.Enter);
                 Assert.Same(p_menu, p_manager.CurrentScreen);
-                Assert.InRange(Get<double>(p_menu, "m_d_cantBuyTime"), 2000, 3000);
+                Assert.InRange(GameHarness.Get<double>(p_menu, "m_d_cantBuyTime"), 2000, 3000);
                 GameHarness.Frame(p_manager, 3000);
-                Assert.True(Get<double>(p_menu, "m_d_cantBuyTime") <= 0);
+                Assert.True(GameHarness.Get<double>(p_menu, "m_d_cantBuyTime") <= 0);
                 Assert.True(Guide.IsTrialMode);
 
                 Guide.SimulateTrialMode = false;
                 GameHarness.Frame(p_manager);
                 Assert.Equal(new[] { "Single Player", "Multiplayer", "Highscores", "How To Play", "Credits", "Exit" }, Options(p_menu));
-                Assert.Equal(0, Get<int>(p_menu, "m_i_selectedOption"));
+                Assert.Equal(0, GameHarness.Get<int>(p_menu, "m_i_selectedOption"));
             });
         }
 
@@ -164,7 +146,7 @@ namespace Vellavex.Tests
                 Select(p_menu, 6);
                 GameHarness.Press(p_manager, Keys.Enter);
                 Assert.IsType<VellavexLogoScreen>(p_manager.CurrentScreen);
-                Assert.Same(p_menu, OpenMenu(p_manager));
+                Assert.Same(p_menu, GameHarness.TitleToMenu(p_manager));
                 Assert.Equal("FadeFromBlack", State(p_menu));
             });
         }
@@ -209,7 +191,7 @@ namespace Vellavex.Tests
                 Assert.Equal("BeginningToScroll", State(t_howToPlay));
                 GameHarness.Frame(p_manager, 20000, Keys.Down);
                 GameHarness.Frame(p_manager, 1000, Keys.Down);
-                Assert.Equal(720f - 4320f, Get<float>(t_howToPlay, "m_f_height"));
+                Assert.Equal(720f - 4320f, GameHarness.Get<float>(t_howToPlay, "m_f_height"));
                 GameHarness.Press(p_manager, Keys.Back);
                 Assert.Same(p_menu, p_manager.CurrentScreen);
 
@@ -223,9 +205,9 @@ namespace Vellavex.Tests
                 GameHarness.Frame(p_manager, 30000);
                 GameHarness.Frame(p_manager, 1000);
                 Assert.Equal("Idle", State(t_credits));
-                float t_end = Get<float>(t_credits, "m_f_height");
+                float t_end = GameHarness.Get<float>(t_credits, "m_f_height");
                 GameHarness.Frame(p_manager, 1000);
-                Assert.True(t_end <= 720 - 3600 && t_end == Get<float>(t_credits, "m_f_height"));
+                Assert.True(t_end <= 720 - 3600 && t_end == GameHarness.Get<float>(t_credits, "m_f_height"));
                 GameHarness.Press(p_manager, Keys.Back);
                 Assert.Same(p_menu, p_manager.CurrentScreen);
             });

@@ -14,17 +14,6 @@ namespace Vellavex.Tests
     {
         #region Helpers
 
-        private static T Field<T>(object p_object, string p_name)
-        {
-            for (System.Type t_type = p_object.GetType(); t_type != null; t_type = t_type.BaseType)
-            {
-                FieldInfo t_field = t_type.GetField(p_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (t_field != null)
-                    return (T)t_field.GetValue(p_object);
-            }
-            throw new System.MissingFieldException(p_name);
-        }
-
         /// <summary>Runs the test on the game, then puts back the statics these screens change.</summary>
         private static void Run(System.Action<ScreenManager> p_test)
         {
@@ -62,20 +51,10 @@ namespace Vellavex.Tests
             GameHarness.Frame(p_manager, 16);
         }
 
-        /// <summary>Title, Enter: the main menu (the title screen sets up the highscore tables on its way out).</summary>
-        private static void ToMenu(ScreenManager p_manager)
-        {
-            GameHarness.Frame(p_manager, 6000);
-            GameHarness.Frame(p_manager, 6000);
-            GameHarness.Frame(p_manager, 6000);
-            GameHarness.Press(p_manager, Keys.Enter);
-            Assert.True(GameHarness.FramesUntil(p_manager, () => p_manager.CurrentScreen is VellavexMainMenuScreen, 10));
-        }
-
         /// <summary>Title, Enter, "Continue without Saving", Multiplayer: the multiplayer GameConfigurationScreen.</summary>
         private static GameConfigurationScreen ToMultiplayer(ScreenManager p_manager)
         {
-            ToMenu(p_manager);
+            GameHarness.TitleToMenu(p_manager);
             GameHarness.Frame(p_manager, 600);
             GameHarness.Frame(p_manager, 600);
             Press(p_manager, Keys.Down, Keys.Enter);
@@ -93,29 +72,29 @@ namespace Vellavex.Tests
 
         private static string State(GameConfigurationScreen p_config)
         {
-            return Field<object>(p_config, "m_S_state").ToString();
+            return GameHarness.Get<object>(p_config, "m_S_state").ToString();
         }
 
         private static WinningCondition.Condition Mode(GameConfigurationScreen p_config)
         {
-            return Field<WinningCondition.Condition>(p_config, "m_WC_winningCondition");
+            return GameHarness.Get<WinningCondition.Condition>(p_config, "m_WC_winningCondition");
         }
 
         private static int Setting(GameConfigurationScreen p_config)
         {
-            return Field<int[][]>(p_config, "m_i_arrays")[Field<int>(p_config, "m_i_indexY")][Field<int>(p_config, "m_i_indexX")];
+            return GameHarness.Get<int[][]>(p_config, "m_i_arrays")[GameHarness.Get<int>(p_config, "m_i_indexY")][GameHarness.Get<int>(p_config, "m_i_indexX")];
         }
 
         private static GameScreen02 VersusGame(GameConfigurationScreen p_config)
         {
-            return (GameScreen02)Field<List<Screen>>(p_config, "m_LSc_forward")[0];
+            return (GameScreen02)GameHarness.Get<List<Screen>>(p_config, "m_LSc_forward")[0];
         }
 
         /// <summary>Game1's multiplayer GameScreen02, reached from the main menu along the screen graph.</summary>
         private static GameScreen02 VersusGame(ScreenManager p_manager)
         {
-            ToMenu(p_manager);
-            return VersusGame((GameConfigurationScreen)Field<List<Screen>>(p_manager.CurrentScreen, "m_LSc_forward")[1]);
+            GameHarness.TitleToMenu(p_manager);
+            return VersusGame((GameConfigurationScreen)GameHarness.Get<List<Screen>>(p_manager.CurrentScreen, "m_LSc_forward")[1]);
         }
 
         /// <summary>Two players as PlayerCount makes them, the mode set as GameConfigurationScreen sets it, then past the countdown.</summary>
@@ -201,8 +180,8 @@ namespace Vellavex.Tests
                 GameConfigurationScreen t_config = ToMultiplayer(p_manager);
                 Press(p_manager, Keys.Enter, Keys.Left, Keys.Enter);
                 Assert.Equal("NoOne", State(t_config));
-                Assert.True(Field<bool>(t_config, "m_b_slotsLocked"));
-                PlayerConfigurationSlot[] t_slots = Field<PlayerConfigurationSlot[]>(t_config, "m_PS_playerSlots");
+                Assert.True(GameHarness.Get<bool>(t_config, "m_b_slotsLocked"));
+                PlayerConfigurationSlot[] t_slots = GameHarness.Get<PlayerConfigurationSlot[]>(t_config, "m_PS_playerSlots");
 
                 PlayerConfigurationSlot.s_b_colorTaken[2] = true;
                 Press(p_manager, Keys.Enter);
@@ -248,7 +227,7 @@ namespace Vellavex.Tests
                 Fall(t_game.Players[0]);
                 GameHarness.Frame(p_manager);
                 Assert.Same(t_game, p_manager.CurrentScreen);
-                typeof(Player).GetField("m_i_score", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(t_game.Players[1], 250001);
+                GameHarness.Set(t_game.Players[1], "m_i_score", 250001);
                 GameHarness.Frame(p_manager);
                 Assert.IsType<MultiplayerWonScreen>(p_manager.CurrentScreen);
 
@@ -271,15 +250,15 @@ namespace Vellavex.Tests
                 Fall(t_game.Players[0]);
                 GameHarness.Frame(p_manager);
                 MultiplayerWonScreen t_won = Assert.IsType<MultiplayerWonScreen>(p_manager.CurrentScreen);
-                Assert.Equal(1, Field<int>(t_won, "m_i_winner"));
+                Assert.Equal(1, GameHarness.Get<int>(t_won, "m_i_winner"));
                 for (int i = 0; i < 3; i++)
                     GameHarness.Frame(p_manager, 2100);
-                Assert.Equal("End", Field<object>(t_won, "m_S_state").ToString());
+                Assert.Equal("End", GameHarness.Get<object>(t_won, "m_S_state").ToString());
 
                 Press(p_manager, Keys.Space);
-                Assert.True(Field<bool>(t_won, "m_b_showScores"));
+                Assert.True(GameHarness.Get<bool>(t_won, "m_b_showScores"));
                 Press(p_manager, Keys.Enter);
-                Assert.False(Field<bool>(t_won, "m_b_showScores"));
+                Assert.False(GameHarness.Get<bool>(t_won, "m_b_showScores"));
                 Assert.Same(t_won, p_manager.CurrentScreen);
 
                 Press(p_manager, Keys.Back);
@@ -295,7 +274,7 @@ namespace Vellavex.Tests
                 Fall(t_game.Players[1]);
                 GameHarness.Frame(p_manager);
                 Assert.Same(t_won, p_manager.CurrentScreen);
-                Assert.Equal(0, Field<int>(t_won, "m_i_winner"));
+                Assert.Equal(0, GameHarness.Get<int>(t_won, "m_i_winner"));
                 for (int i = 0; i < 3; i++)
                     GameHarness.Frame(p_manager, 2100);
                 Press(p_manager, Keys.Enter);

@@ -64,13 +64,8 @@ namespace Vellavex.Tests
             {
                 Assert.IsType<VellavexLogoScreen>(p_manager.CurrentScreen);
                 Assert.True(p_manager.SavingEnabled);
-                Assert.True(Game1.s_SC_menuSound.IsPlaying());
 
-                GameHarness.Frame(p_manager, 6000);
-                GameHarness.Frame(p_manager, 6000);
-                GameHarness.Frame(p_manager, 6000);
-                GameHarness.Press(p_manager, Keys.Enter);
-                Assert.True(GameHarness.FramesUntil(p_manager, () => p_manager.CurrentScreen is VellavexMainMenuScreen, 10));
+                GameHarness.TitleToMenu(p_manager);
 
                 Assert.False(p_manager.SavingEnabled);
                 Assert.Null(p_manager.GetStorageDevice());

@@ -17,37 +17,14 @@ namespace Vellavex.Tests
     {
         #region Helpers
 
-        private static FieldInfo Field(object p_object, string p_name)
-        {
-            for (Type t_type = p_object.GetType(); t_type != null; t_type = t_type.BaseType)
-            {
-                FieldInfo t_field = t_type.GetField(p_name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (t_field != null)
-                    return t_field;
-            }
-            throw new MissingFieldException(p_name);
-        }
+        private static string Name(object p_object, string p_name) { return GameHarness.Get<object>(p_object, p_name).ToString(); }
 
-        private static T Get<T>(object p_object, string p_name) { return (T)Field(p_object, p_name).GetValue(p_object); }
-
-        private static void Set(object p_object, string p_name, object p_value) { Field(p_object, p_name).SetValue(p_object, p_value); }
-
-        private static string Name(object p_object, string p_name) { return Field(p_object, p_name).GetValue(p_object).ToString(); }
-
-        private static WinningCondition.Condition Mode(GameConfigurationScreen p_config) { return Get<WinningCondition.Condition>(p_config, "m_WC_winningCondition"); }
+        private static WinningCondition.Condition Mode(GameConfigurationScreen p_config) { return GameHarness.Get<WinningCondition.Condition>(p_config, "m_WC_winningCondition"); }
 
         /// <summary>From the title (Enter, past the "no profile or storage" panel) or the menu: the menu with Single Player chosen.</summary>
         private static VellavexMainMenuScreen ToMenu(ScreenManager p_manager)
         {
-            if (p_manager.CurrentScreen is VellavexLogoScreen)
-            {
-                GameHarness.Frame(p_manager, 6000);
-                GameHarness.Frame(p_manager, 6000);
-                GameHarness.Frame(p_manager, 6000);
-                GameHarness.Press(p_manager, Keys.Enter);
-            }
-            Assert.True(GameHarness.FramesUntil(p_manager, () => p_manager.CurrentScreen is VellavexMainMenuScreen, 10));
-            VellavexMainMenuScreen t_menu = (VellavexMainMenuScreen)p_manager.CurrentScreen;
+            VellavexMainMenuScreen t_menu = p_manager.CurrentScreen is VellavexLogoScreen ? GameHarness.TitleToMenu(p_manager) : (VellavexMainMenuScreen)p_manager.CurrentScreen;
             GameHarness.Frame(p_manager, 600);
             if (t_menu.m_PS_pausedState != VellavexMainMenuScreen.PausedState.Continue)
             {
@@ -57,7 +34,7 @@ namespace Vellavex.Tests
             }
             for (int i = 0; i < 8; i++)
                 GameHarness.Frame(p_manager, 600);
-            while (Get<int>(t_menu, "m_i_selectedOption") != 0)
+            while (GameHarness.Get<int>(t_menu, "m_i_selectedOption") != 0)
                 GameHarness.Press(p_manager, Keys.Up);
             return t_menu;
         }
@@ -96,8 +73,8 @@ namespace Vellavex.Tests
         private static void FallOff(ScreenManager p_manager, GameScreen02 p_game)
         {
             Player t_player = p_game.Players[0];
-            int t_lives = Get<int>(t_player, "m_i_lives");
-            Assert.True(GameHarness.FramesUntil(p_manager, () => Get<int>(t_player, "m_i_lives") < t_lives, 100, 250));
+            int t_lives = GameHarness.Get<int>(t_player, "m_i_lives");
+            Assert.True(GameHarness.FramesUntil(p_manager, () => GameHarness.Get<int>(t_player, "m_i_lives") < t_lives, 100, 250));
         }
 
         /// <summary>Pause (or game-over) panel: press a key once its fade and input delay have passed.</summary>
@@ -112,7 +89,7 @@ namespace Vellavex.Tests
         {
             GameHarness.Press(p_manager, Keys.Space);
             GameHarness.Frame(p_manager);
-            Assert.True(Get<bool>(p_game, "m_b_paused"));
+            Assert.True(GameHarness.Get<bool>(p_game, "m_b_paused"));
         }
 
         #endregion
@@ -218,11 +195,11 @@ namespace Vellavex.Tests
                     GameHarness.Frame(p_manager, 50, Keys.D);
                     GameHarness.Frame(p_manager, 50, Keys.D, Keys.RightShift);
                     GameHarness.Frame(p_manager, 50, Keys.D);
-                    Assert.True(Get<bool>(t_player, "m_b_doingTrick"));
+                    Assert.True(GameHarness.Get<bool>(t_player, "m_b_doingTrick"));
                     Assert.True(t_player.Position.X > t_x);
 
                     FallOff(p_manager, t_game);
-                    Assert.Equal(4, Get<int>(t_player, "m_i_lives"));
+                    Assert.Equal(4, GameHarness.Get<int>(t_player, "m_i_lives"));
                     Assert.True(GameHarness.FramesUntil(p_manager, () => Name(t_player, "m_S_state") != "Dead", 100, 100));
 
                     GameHarness.Press(p_manager, Keys.Back);
@@ -245,23 +222,23 @@ namespace Vellavex.Tests
                 Pause(p_manager, t_game);
                 PanelPress(p_manager, Keys.Enter);
                 GameHarness.Frame(p_manager, 600);
-                Assert.False(Get<bool>(t_game, "m_b_paused"));
+                Assert.False(GameHarness.Get<bool>(t_game, "m_b_paused"));
 
                 FallOff(p_manager, t_game);
-                Assert.Equal(4, Get<int>(t_game.Players[0], "m_i_lives"));
+                Assert.Equal(4, GameHarness.Get<int>(t_game.Players[0], "m_i_lives"));
                 Pause(p_manager, t_game);
                 PanelPress(p_manager, Keys.Down);
                 GameHarness.Press(p_manager, Keys.Down);
                 GameHarness.Press(p_manager, Keys.Enter);
-                Assert.True(Get<bool>(t_game, "m_b_showScores"));
+                Assert.True(GameHarness.Get<bool>(t_game, "m_b_showScores"));
                 GameHarness.Press(p_manager, Keys.Space);
-                Assert.False(Get<bool>(t_game, "m_b_showScores"));
+                Assert.False(GameHarness.Get<bool>(t_game, "m_b_showScores"));
                 GameHarness.Press(p_manager, Keys.Up);
                 GameHarness.Press(p_manager, Keys.Enter);
                 GameHarness.Frame(p_manager, 600);
-                Assert.False(Get<bool>(t_game, "m_b_paused"));
+                Assert.False(GameHarness.Get<bool>(t_game, "m_b_paused"));
                 Assert.Equal("CountDown", Name(t_game, "m_GS_state"));
-                Assert.Equal(5, Get<int>(t_game.Players[0], "m_i_lives"));
+                Assert.Equal(5, GameHarness.Get<int>(t_game.Players[0], "m_i_lives"));
 
                 Hold(p_manager, 3, 1100);
                 Pause(p_manager, t_game);
@@ -286,27 +263,27 @@ namespace Vellavex.Tests
                 {
                     t_table[9].score = 0;
                     GameScreen02 t_game = StartGame(p_manager, WinningCondition.Condition.Story);
-                    Set(t_game.Players[0], "m_i_lives", 1);
+                    GameHarness.Set(t_game.Players[0], "m_i_lives", 1);
                     FallOff(p_manager, t_game);
 
-                    Assert.True(Get<bool>(t_game, "m_b_gameOver"));
+                    Assert.True(GameHarness.Get<bool>(t_game, "m_b_gameOver"));
                     Assert.True(GameScreen02.s_b_newHighscore);
                     Assert.Equal("Player 1", t_table[9].name);
                     PanelPress(p_manager, Keys.Down);
-                    Assert.Equal(3, Get<int>(t_game, "m_i_selectedPauseOption"));
+                    Assert.Equal(3, GameHarness.Get<int>(t_game, "m_i_selectedPauseOption"));
                     GameHarness.Press(p_manager, Keys.Enter);
-                    Assert.True(Get<bool>(t_game, "m_b_showScores"));
+                    Assert.True(GameHarness.Get<bool>(t_game, "m_b_showScores"));
                     GameHarness.Press(p_manager, Keys.Enter);
                     GameHarness.Press(p_manager, Keys.Up);
                     GameHarness.Press(p_manager, Keys.Enter);
                     GameHarness.Frame(p_manager, 600);
-                    Assert.False(Get<bool>(t_game, "m_b_gameOver"));
-                    Assert.Equal(5, Get<int>(t_game.Players[0], "m_i_lives"));
+                    Assert.False(GameHarness.Get<bool>(t_game, "m_b_gameOver"));
+                    Assert.Equal(5, GameHarness.Get<int>(t_game.Players[0], "m_i_lives"));
 
                     Hold(p_manager, 3, 1100);
-                    Set(t_game.Players[0], "m_i_lives", 1);
+                    GameHarness.Set(t_game.Players[0], "m_i_lives", 1);
                     FallOff(p_manager, t_game);
-                    Assert.True(Get<bool>(t_game, "m_b_gameOver"));
+                    Assert.True(GameHarness.Get<bool>(t_game, "m_b_gameOver"));
                     PanelPress(p_manager, Keys.Back);
                     GameHarness.Frame(p_manager);
                     Assert.IsType<VellavexMainMenuScreen>(p_manager.CurrentScreen);
@@ -324,9 +301,9 @@ namespace Vellavex.Tests
             GameHarness.Run(p_manager =>
             {
                 GameScreen02 t_game = StartGame(p_manager, WinningCondition.Condition.Story);
-                Set(t_game.Endgegner, "m_i_hits", 1);
+                GameHarness.Set(t_game.Endgegner, "m_i_hits", 1);
                 GameHarness.Frame(p_manager);
-                Assert.True(Get<bool>(t_game, "m_b_hasToBuyGame"));
+                Assert.True(GameHarness.Get<bool>(t_game, "m_b_hasToBuyGame"));
 
                 PanelPress(p_manager, Keys.Down);
                 GameHarness.Press(p_manager, Keys.Enter);
@@ -344,22 +321,22 @@ namespace Vellavex.Tests
                 try
                 {
                     GameScreen02 t_game = StartGame(p_manager, WinningCondition.Condition.Survival);
-                    Assert.Equal(1, Get<int>(t_game.Players[0], "m_i_lives"));
+                    Assert.Equal(1, GameHarness.Get<int>(t_game.Players[0], "m_i_lives"));
                     FallOff(p_manager, t_game);
-                    Assert.True(Get<bool>(t_game, "m_b_gameOver"));
+                    Assert.True(GameHarness.Get<bool>(t_game, "m_b_gameOver"));
                     PanelPress(p_manager, Keys.Back);
                     GameHarness.Frame(p_manager);
 
                     t_game = StartGame(p_manager, WinningCondition.Condition.Endless);
-                    Assert.Equal(5, Get<int>(t_game.Players[0], "m_i_lives"));
-                    Set(t_game.Players[0], "m_i_lives", 1);
+                    Assert.Equal(5, GameHarness.Get<int>(t_game.Players[0], "m_i_lives"));
+                    GameHarness.Set(t_game.Players[0], "m_i_lives", 1);
                     FallOff(p_manager, t_game);
-                    Assert.True(Get<bool>(t_game, "m_b_gameOver"));
+                    Assert.True(GameHarness.Get<bool>(t_game, "m_b_gameOver"));
                     PanelPress(p_manager, Keys.Back);
                     GameHarness.Frame(p_manager);
 
                     t_game = StartGame(p_manager, WinningCondition.Condition.Story);
-                    Set(t_game.Endgegner, "m_i_hits", 0);
+                    GameHarness.Set(t_game.Endgegner, "m_i_hits", 0);
                     GameHarness.Frame(p_manager);
                     Assert.IsType<OutroScreen>(p_manager.CurrentScreen);
                     Hold(p_manager, 3, 1000);
@@ -368,7 +345,7 @@ namespace Vellavex.Tests
                     Assert.Equal("GamePlay", Name(t_game, "m_GS_state"));
                     Hold(p_manager, 10, 50, Keys.Enter);
 
-                    Set(t_game.Endgegner, "m_i_hits", 0);
+                    GameHarness.Set(t_game.Endgegner, "m_i_hits", 0);
                     GameHarness.Frame(p_manager);
                     Assert.IsType<OutroScreen>(p_manager.CurrentScreen);
                     GameHarness.Press(p_manager, Keys.Back);

@@ -14,7 +14,6 @@ namespace Vellavex.Tests
 {
     public class StorageTests
     {
-        private const BindingFlags c_BF_private = BindingFlags.NonPublic | BindingFlags.Instance;
 
         /// <summary>Signs "Tag" in, sets the trial as asked and keeps the storage in a temporary $XDG_DATA_HOME; puts all back.</summary>
         private static void WithStorage(bool p_trial, Action<string> p_test)
@@ -39,23 +38,13 @@ namespace Vellavex.Tests
             }
         }
 
-        /// <summary>Title screen: past the logos, Enter, and on through the loading to the main menu.</summary>
-        private static void StartFromTitle(ScreenManager p_manager)
-        {
-            GameHarness.Frame(p_manager, 6000);
-            GameHarness.Frame(p_manager, 6000);
-            GameHarness.Frame(p_manager, 6000);
-            GameHarness.Press(p_manager, Keys.Enter);
-            Assert.True(GameHarness.FramesUntil(p_manager, () => p_manager.CurrentScreen is VellavexMainMenuScreen, 10));
-        }
-
         /// <summary>Main menu: the menu entry p_option, Enter and Space to skip the scroll; on the screen it opens.</summary>
         private static Screen OpenMenuEntry(ScreenManager p_manager, int p_option)
         {
             Screen t_menu = p_manager.CurrentScreen;
             GameHarness.Frame(p_manager, 6000);
             GameHarness.Frame(p_manager, 6000);
-            for (int i = (int)t_menu.GetType().GetField("m_i_selectedOption", c_BF_private).GetValue(t_menu); i != p_option; i += i < p_option ? 1 : -1)
+            for (int i = GameHarness.Get<int>(t_menu, "m_i_selectedOption"); i != p_option; i += i < p_option ? 1 : -1)
                 GameHarness.Press(p_manager, i < p_option ? Keys.Down : Keys.Up);
             GameHarness.Press(p_manager, Keys.Enter);
             GameHarness.Press(p_manager, Keys.Space);
@@ -68,6 +57,7 @@ namespace Vellavex.Tests
             TimeSpan t_elapsed = TimeSpan.FromMilliseconds(500);
             for (int i = 0; i < p_maxFrames && !p_done(); i++)
             {
+                FrameworkDispatcher.Update();
                 p_manager.Update(new GameTime(p_manager.GameTime.TotalGameTime + t_elapsed, t_elapsed));
                 Game1.engine.Update();
             }
@@ -136,7 +126,7 @@ namespace Vellavex.Tests
                 string t_file = SaveFile(p_dir);
                 GameHarness.Run(p_manager =>
                 {
-                    StartFromTitle(p_manager);
+                    GameHarness.TitleToMenu(p_manager);
                     Assert.True(p_manager.SavingEnabled);
                     Assert.NotNull(p_manager.GetStorageDevice());
                     Assert.False(File.Exists(t_file));
@@ -151,7 +141,7 @@ namespace Vellavex.Tests
                 });
                 GameHarness.Run(p_manager =>
                 {
-                    StartFromTitle(p_manager);
+                    GameHarness.TitleToMenu(p_manager);
                     Assert.Equal("Tag", PlayedTable()[9].name);
                 });
             });
@@ -162,10 +152,11 @@ namespace Vellavex.Tests
         {
             WithStorage(false, p_dir => GameHarness.Run(p_manager =>
             {
-                StartFromTitle(p_manager);
+                GameHarness.TitleToMenu(p_manager);
                 Screen t_config = OpenMenuEntry(p_manager, 1);
-                FieldInfo t_mode = t_config.GetType().GetField("m_WC_winningCondition", c_BF_private);
-                for (int i = 0; i < 3 && (WinningCondition.Condition)t_mode.GetValue(t_config) != WinningCondition.Condition.Time; i++)
+                for (int i = 0; i < 2 && GameHarness.Get<object>(t_config, "m_S_state").ToString() != "GameMode"; i++)
+                    GameHarness.Press(p_manager, Keys.Back); // the screen keeps its step between visits
+                for (int i = 0; i < 3 && GameHarness.Get<WinningCondition.Condition>(t_config, "m_WC_winningCondition") != WinningCondition.Condition.Time; i++)
                     GameHarness.Press(p_manager, Keys.Up);
                 for (int i = 0; i < 4; i++)
                     GameHarness.Press(p_manager, Keys.Enter); // time attack, five minutes, join, ready
@@ -183,7 +174,7 @@ namespace Vellavex.Tests
         {
             WithStorage(true, p_dir => GameHarness.Run(p_manager =>
             {
-                StartFromTitle(p_manager);
+                GameHarness.TitleToMenu(p_manager);
                 Assert.True(p_manager.SavingEnabled);
                 PlayUntilGameOver(p_manager);
                 Assert.Empty(Directory.GetFileSystemEntries(p_dir));
