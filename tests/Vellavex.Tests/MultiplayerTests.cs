@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Heartblood.Source.Menu;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Heartblood.Source.Menu;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using Vellavex.Source.Screens;
 using Xunit;
 

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Heartblood.Source.Menu;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Heartblood.Source.Menu;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
