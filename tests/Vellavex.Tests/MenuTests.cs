@@ -167,8 +167,10 @@ namespace Vellavex.Tests
                     GameHarness.Press(p_manager, Keys.Right);
                     GameHarness.Frame(p_manager, 800);
                     t_tables.Add(State(t_scores));
+                    Assert.Equal(0f, GameHarness.Get<float>(t_scores, "m_f_scrollOffset"));
                 }
                 Assert.Equal(new[] { "Story", "Survival", "Endless", "Time5", "Time10", "Points1", "Points2", "Points3", "Story" }, t_tables.ToArray());
+                Assert.InRange(GameHarness.Get<float>(t_scores, "m_f_totalScrollOffset"), -0.5f, 0.5f);
                 GameHarness.Press(p_manager, Keys.Left);
                 GameHarness.Frame(p_manager, 800);
                 Assert.Equal("Points3", State(t_scores));

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using Heartblood.Source.Menu;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -13,7 +14,8 @@ namespace Vellavex.Tests
     {
         #region Helpers
 
-        /// <summary>Runs the test on the game, then puts back the statics these screens change.</summary>
+        /// <summary>Runs the test on the game, then puts back the statics these screens change; the colours the test's
+        /// slots took are freed (each slot frees only the colour it holds, so an old copy would leave one taken for good).</summary>
         private static void Run(System.Action<ScreenManager> p_test)
         {
             GameHarness.Run(p_manager =>
@@ -21,7 +23,6 @@ namespace Vellavex.Tests
                 WinningCondition.Condition t_mode = WinningCondition.GetWinningCondition();
                 int t_value = WinningCondition.GetValue();
                 HighscoreTables t_tables = HighscoreTables.s_T_tables;
-                bool[] t_taken = (bool[])PlayerConfigurationSlot.s_b_colorTaken.Clone();
                 try
                 {
                     p_test(p_manager);
@@ -31,7 +32,7 @@ namespace Vellavex.Tests
                     Guide.SimulateTrialMode = true;
                     WinningCondition.SetWinningCondition(t_mode, t_value);
                     HighscoreTables.s_T_tables = t_tables;
-                    t_taken.CopyTo(PlayerConfigurationSlot.s_b_colorTaken, 0);
+                    System.Array.Clear(PlayerConfigurationSlot.s_b_colorTaken, 0, PlayerConfigurationSlot.s_b_colorTaken.Length);
                 }
             });
         }
@@ -106,6 +107,22 @@ namespace Vellavex.Tests
                 GameHarness.Frame(p_manager, 1100);
             GameHarness.Frame(p_manager);
             Assert.Same(p_game, p_manager.CurrentScreen);
+        }
+
+        /// <summary>A key pressed and let go, as the slot reads it over two calls.</summary>
+        private static void Tap(PlayerConfigurationSlot p_slot, Keys p_key)
+        {
+            GameHarness.SetKeys(p_key);
+            p_slot.HandleInput();
+            GameHarness.SetKeys();
+            p_slot.HandleInput();
+        }
+
+        /// <summary>The slot's Up or Down check for the left stick pushed to p_y from rest.</summary>
+        private static bool Stick(PlayerConfigurationSlot p_slot, string p_direction, float p_y)
+        {
+            GamePadState t_stick = new GamePadState(new GamePadThumbSticks(new Vector2(0, p_y), Vector2.Zero), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+            return (bool)typeof(PlayerConfigurationSlot).GetMethod(p_direction, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(p_slot, new object[] { t_stick, new KeyboardState() });
         }
 
         /// <summary>The player falls below the scroll: one life lost.</summary>
@@ -206,6 +223,23 @@ namespace Vellavex.Tests
                 Assert.Equal(PlayerIndex.Two, t_game.Players[1].PlayerIndex);
                 Assert.Equal(WinningCondition.Condition.LastFishSwimming, WinningCondition.GetWinningCondition());
                 Assert.Equal(1, WinningCondition.s_i_initialLives);
+
+                // Slots of their own on the keyboard: the first steps down to colour 0; one that never joined joins after it
+                // and leaves that colour taken. The stick steers as the D-pad does: up is Up.
+                PlayerConfigurationSlot t_first = new PlayerConfigurationSlot(Vector2.Zero, true);
+                PlayerConfigurationSlot t_second = new PlayerConfigurationSlot(Vector2.Zero, true);
+                t_first.Initialize(PlayerConfigurationSlot.State.NotPlaying);
+                t_second.Initialize(PlayerConfigurationSlot.State.NotPlaying);
+                Tap(t_first, Keys.Enter);
+                Tap(t_first, Keys.Down);
+                Assert.Equal(0, t_first.ColorID);
+                Tap(t_second, Keys.Enter);
+                Tap(t_second, Keys.Down);
+                Assert.True(PlayerConfigurationSlot.s_b_colorTaken[0]);
+                Assert.NotEqual(t_first.ColorID, t_second.ColorID);
+
+                Assert.True(Stick(t_second, "Up", 1));
+                Assert.True(Stick(t_second, "Down", -1));
             });
         }
 
@@ -231,10 +265,16 @@ namespace Vellavex.Tests
                 Assert.IsType<MultiplayerWonScreen>(p_manager.CurrentScreen);
 
                 StartVersus(p_manager, t_game, WinningCondition.Condition.Time, 5 * 60);
+                HighscoreTables.Initialize();
+                GameHarness.Set(t_game.Players[0], "m_i_score", 9000000);
+                GameHarness.Set(t_game.Players[1], "m_i_score", 8000000);
                 Assert.False(GameHarness.FramesUntil(p_manager, () => p_manager.CurrentScreen != t_game, 9, 30000));
                 GameHarness.Frame(p_manager, 30000);
                 Assert.IsType<MultiplayerWonScreen>(p_manager.CurrentScreen);
                 Assert.InRange(t_game.TotalGameTime, 300, 301);
+                // each player's score is checked for the table, not only the first one's
+                Assert.Equal("Player 1", HighscoreTables.s_T_tables.m_D_tableTime5[0].name);
+                Assert.Equal("Player 2", HighscoreTables.s_T_tables.m_D_tableTime5[1].name);
             });
         }
 
@@ -274,8 +314,14 @@ namespace Vellavex.Tests
                 GameHarness.Frame(p_manager);
                 Assert.Same(t_won, p_manager.CurrentScreen);
                 Assert.Equal(0, GameHarness.Get<int>(t_won, "m_i_winner"));
-                for (int i = 0; i < 3; i++)
-                    GameHarness.Frame(p_manager, 2100);
+                GameHarness.Frame(p_manager, 2100);
+                // Enter skips the rising bars, then the message, and only then leaves
+                Press(p_manager, Keys.Enter);
+                Assert.Same(t_won, p_manager.CurrentScreen);
+                Assert.Equal("FadeInMessage", GameHarness.Get<object>(t_won, "m_S_state").ToString());
+                Press(p_manager, Keys.Enter);
+                Assert.Same(t_won, p_manager.CurrentScreen);
+                Assert.Equal("End", GameHarness.Get<object>(t_won, "m_S_state").ToString());
                 Press(p_manager, Keys.Enter);
                 Assert.IsType<VellavexMainMenuScreen>(p_manager.CurrentScreen);
             });

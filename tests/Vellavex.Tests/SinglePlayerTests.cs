@@ -1,5 +1,7 @@
 using System;
+using Heartblood.Source.Audio;
 using Heartblood.Source.Menu;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Vellavex.Source;
@@ -137,10 +139,13 @@ namespace Vellavex.Tests
                 Assert.True(GameHarness.FramesUntil(p_manager, () => p_manager.CurrentScreen is GameScreen02, 100, 100));
 
                 Hold(p_manager, 3, 1100);
+                SoundContainer t_lightning = GameHarness.Get<SoundContainer>(p_manager.CurrentScreen, "m_SC_lighteningIdle");
+                Assert.True(t_lightning.IsPlaying());
                 Pause(p_manager, (GameScreen02)p_manager.CurrentScreen);
                 PanelPress(p_manager, Keys.Back);
                 GameHarness.Frame(p_manager);
                 Assert.IsType<VellavexMainMenuScreen>(p_manager.CurrentScreen);
+                Assert.False(t_lightning.IsPlaying());
 
                 ToModeChoice(p_manager, WinningCondition.Condition.Story).m_b_skipIntro = false;
                 GameHarness.Press(p_manager, Keys.Enter);
@@ -204,6 +209,23 @@ namespace Vellavex.Tests
                     GameHarness.Press(p_manager, Keys.Back);
                     GameHarness.Frame(p_manager);
                     Assert.NotEqual(t_safeArea, HighscoreTables.s_T_tables.s_b_useTitleSafeArea);
+
+                    // A swimmer clears the water it covers in a waterfall's tiles (45 px each): per tile, where its water
+                    // starts and how long it is. It starts above the water, inside it, and covers a whole tile into the next.
+                    WaterfallStandard t_fall = new WaterfallStandard(Vector2.Zero, 2, 0);
+                    float[,] t_water = GameHarness.Get<float[,]>(t_fall, "m_f_startAmount");
+                    Func<float, float, int, int, float[]> t_swim = (p_start, p_length, p_y, p_height) =>
+                    {
+                        t_fall.Initialize();
+                        t_water[0, 0] = p_start;
+                        t_water[0, 1] = p_length;
+                        GameHarness.Set(t_player, "m_R_rectangle", new Rectangle(0, p_y, 20, p_height));
+                        t_fall.OnCollision(t_player);
+                        return Array.ConvertAll(new[] { t_water[0, 0], t_water[0, 1], t_water[1, 0], t_water[1, 1] }, p_value => (float)Math.Round(p_value, 3));
+                    };
+                    Assert.Equal(new[] { 0.6f, 0.4f, 0f, 1f }, t_swim(0.4f, 0.6f, 9, 18));
+                    Assert.Equal(new[] { 0.2f, 0.4f, 0f, 1f }, t_swim(0.2f, 0.8f, 27, 9));
+                    Assert.Equal(new[] { 0f, 0f, 0.4f, 0.6f }, t_swim(0.4f, 0.6f, 9, 54));
                 }
                 finally
                 {

@@ -274,7 +274,7 @@ namespace Vellavex.Source.Screens
                     {
                         m_b_showScores = true;
                     }
-                    else if (Util.ButtonFlagUp(Buttons.B, gamePadState, m_G_oldGamePad) || Util.KeyFlagUp(Keys.Enter, keyboardState, m_K_oldKeyboard))
+                    else if (Util.ButtonFlagUp(Buttons.B, gamePadState, m_G_oldGamePad) || (m_S_state == State.End && Util.KeyFlagUp(Keys.Enter, keyboardState, m_K_oldKeyboard)))
                     {
                         m_SM_ScreenManager.SetCurrentScreen(m_LSc_forward[0]);
                     }
@@ -422,7 +422,7 @@ namespace Vellavex.Source.Screens
             {
                 for (int i = 0; i < m_i_playerCount; i++)
                 {
-                    int score = (int)MathHelper.Lerp(0, m_P_players[i].HighScoreData.score, (c_f_minHeight - m_W_waterfallOffsets[i]) / 210.0f);
+                    int score = (int)MathHelper.Lerp(0, m_f_maxValue, (c_f_minHeight - m_W_waterfallOffsets[i]) / 210.0f);
                     string text = score.ToString();
                     p_spriteBatch.DrawString(Game1.s_SF_brushedOutline, text, new Vector2(m_W_waterfalls[i].PositionX, m_W_waterfallOffsets[i] + 20f), m_P_players[i].Color, 0, new Vector2(Game1.s_SF_brushedOutline.MeasureString(text).X * 0.5f, 0), 0.5f, SpriteEffects.None, 0);
                 }

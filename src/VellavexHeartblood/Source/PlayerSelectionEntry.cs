@@ -37,6 +37,7 @@ namespace Vellavex.Source
 
         private State m_S_state;
         private int m_i_selectedColor;
+        private bool m_b_holdsColor;
         private PlayerIndex m_PI_playerIndex;
         private bool m_b_readKeyboard;
 
@@ -146,13 +147,18 @@ namespace Vellavex.Source
             else
             {
                 s_b_colorTaken[l_i_new] = true;
+                m_b_holdsColor = true;
                 return l_i_new;
             }
         }
 
         public void UnuseColor()
         {
-            s_b_colorTaken[m_i_selectedColor] = false;
+            if (m_b_holdsColor)
+            {
+                s_b_colorTaken[m_i_selectedColor] = false;
+            }
+            m_b_holdsColor = false;
         }
 
         public bool HandleInput()
@@ -259,8 +265,8 @@ namespace Vellavex.Source
             }
             return ((p_gamePad.DPad.Up == ButtonState.Pressed &&
                 m_G_oldGamePad.DPad.Up == ButtonState.Released) ||
-                ((p_gamePad.ThumbSticks.Left.Y <= -0.9f) &&
-                m_G_oldGamePad.ThumbSticks.Left.Y > -0.9f));
+                ((p_gamePad.ThumbSticks.Left.Y >= 0.9f) &&
+                m_G_oldGamePad.ThumbSticks.Left.Y < 0.9f));
         }
 
         private bool Down(GamePadState p_gamePad, KeyboardState p_keyboard) 
@@ -274,8 +280,8 @@ namespace Vellavex.Source
             }
             return ((p_gamePad.DPad.Down == ButtonState.Pressed &&
                 m_G_oldGamePad.DPad.Down == ButtonState.Released) ||
-                ((p_gamePad.ThumbSticks.Left.Y >= 0.9f) &&
-                m_G_oldGamePad.ThumbSticks.Left.Y < 0.9f)); }
+                ((p_gamePad.ThumbSticks.Left.Y <= -0.9f) &&
+                m_G_oldGamePad.ThumbSticks.Left.Y > -0.9f)); }
 
         public State SlotState
         {

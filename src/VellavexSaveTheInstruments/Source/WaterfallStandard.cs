@@ -111,7 +111,8 @@ namespace Vellavex.Source
                         m_f_startAmount[i, 0] = 0;
                         m_f_startAmount[i, 1] = 0;
 
-                        lengthPart--;
+                        lengthPart = lengthPart - (1 - startPart);
+                        startPart = 0;
                     }
                     else
                     {
@@ -120,8 +121,8 @@ namespace Vellavex.Source
                         //wenn der Player goß genug ist...
                         if (startPart + lengthPart > m_f_startAmount[i, 0])
                         {
-                            //setzt den startwert des grauen bereichs um length nach unten
-                            m_f_startAmount[i, 0] = lengthPart;
+                            //setzt den startwert des grauen bereichs nach unten ans ende des players
+                            m_f_startAmount[i, 0] = MathHelper.Clamp(startPart + lengthPart, 0, 1);
                             //verringert die länge des grauen bereiches und sorgt dafür dass sie >=0
                             m_f_startAmount[i, 1] = MathHelper.Clamp(m_f_startAmount[i, 1] - size, 0, 1);
                         }
@@ -136,7 +137,7 @@ namespace Vellavex.Source
                     //verkürzt player aufs weisse
                     if (startPart < m_f_startAmount[i,0] + m_f_startAmount[i,1])
                     {
-                        m_f_startAmount[i, 1] = startPart ;
+                        m_f_startAmount[i, 1] = startPart - m_f_startAmount[i, 0];
                     }
               
                     lengthPart =lengthPart - (1-startPart);

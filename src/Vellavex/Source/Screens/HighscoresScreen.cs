@@ -97,7 +97,7 @@ namespace Vellavex.Source.Screens
             switch (m_SS_screenState)
             {
                 case ScreenState.ScrollUp:
-                    m_d_currentTime += p_gameTime.ElapsedGameTime.TotalMilliseconds;
+                    m_d_currentTime = Math.Min(m_d_currentTime + p_gameTime.ElapsedGameTime.TotalMilliseconds, c_d_scrollTime);
                     float f_previousOffset = m_f_scrollOffset;
                     if(m_d_currentTime < c_d_scrollTime * 0.5)
                     {
@@ -124,7 +124,7 @@ namespace Vellavex.Source.Screens
                     }
                     break;
                 case ScreenState.ScrollDown:
-                    m_d_currentTime += p_gameTime.ElapsedGameTime.TotalMilliseconds;
+                    m_d_currentTime = Math.Min(m_d_currentTime + p_gameTime.ElapsedGameTime.TotalMilliseconds, c_d_scrollTime);
                     f_previousOffset = m_f_scrollOffset;
                     if (m_d_currentTime < c_d_scrollTime * 0.5)
                     {

@@ -385,6 +385,9 @@ namespace Vellavex.Source.Screens
 			m_SC_cloudSad.Stop(false);
 			m_SC_cloudSad = null;
 
+			m_SC_lighteningIdle.Stop(false);
+			m_SC_lighteningIdle = null;
+
 			Game1.engine.GetCategory("FX").SetVolume(0.0f);
 			Game1.engine.GetCategory("Game").SetVolume(0.0f);
 
@@ -1083,7 +1086,7 @@ namespace Vellavex.Source.Screens
 
 							StopRumble();
 
-							for( int i = 0; i < m_i_numberOfPlayers; i++ ) s_b_newHighscore = s_b_newHighscore || HighscoreTables.CheckForHighScores( m_P_player[i].HighScoreData );
+							for( int i = 0; i < m_i_numberOfPlayers; i++ ) s_b_newHighscore = HighscoreTables.CheckForHighScores( m_P_player[i].HighScoreData ) || s_b_newHighscore;
 
 							if( m_SM_ScreenManager.SavingEnabled ) HighscoreTables.SaveScores( m_SM_ScreenManager.GetStorageDevice() );
 
@@ -1133,7 +1136,7 @@ namespace Vellavex.Source.Screens
 							{
 								m_P_player[i].BreakMultiplier();
 
-								s_b_newHighscore = s_b_newHighscore || HighscoreTables.CheckForHighScores( m_P_player[i].HighScoreData );
+								s_b_newHighscore = HighscoreTables.CheckForHighScores( m_P_player[i].HighScoreData ) || s_b_newHighscore;
 							}
 
 							if( m_SM_ScreenManager.SavingEnabled ) HighscoreTables.SaveScores( m_SM_ScreenManager.GetStorageDevice() );
