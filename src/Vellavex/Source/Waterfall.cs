@@ -344,10 +344,10 @@ namespace Vellavex.Source
         public virtual void DrawCloudSad(SpriteBatch p_spriteBatch, float p_height)
         {
          
-            int cloudSad = (int)((s_d_elapsedTime * 12) % 26);
+            int index = (int)((s_d_elapsedTime * 12) % 26);
 
             p_spriteBatch.Draw(s_SS_cloudsad.Texture, m_v2_position + new Vector2(0, p_height),
-                s_SS_cloudsad.SourceRectangle(cloudSad), Color.White, 0, CloudHappyOffset, 1, SpriteEffects.None, 0.1f);
+                s_SS_cloudsad.SourceRectangle(index), Color.White, 0, CloudHappyOffset, 1, SpriteEffects.None, 0.1f);
         }
 
         public virtual void DrawCloudHappy(SpriteBatch p_spriteBatch, float p_height)

@@ -75,7 +75,7 @@ namespace Vellavex.Source
                     break;
 
                 case Condition.Time:
-                    s_D_winningFunction = new WinningFunction(Time10);
+                    s_D_winningFunction = new WinningFunction(Time);
                     s_b_addLives = false;
                     s_i_initialLives = int.MaxValue;
                     s_i_pointLimit = 0;
@@ -135,7 +135,7 @@ namespace Vellavex.Source
             return false;
         }
 
-        private static bool Time10(GameScreen02 p_game)
+        private static bool Time(GameScreen02 p_game)
         {
             return p_game.TotalGameTime >= s_i_timeLimit;
         }

@@ -37,7 +37,7 @@ namespace Vellavex.Source.Screens
         const float c_f_minHeight = 540f;
 
         WaterfallStandard[] m_W_waterfalls;
-        float[] m_W_waterfallOffsets;
+        float[] m_f_waterfallOffsets;
 
         int m_i_playerCount;
         List<Player> m_P_players;
@@ -73,12 +73,12 @@ namespace Vellavex.Source.Screens
             m_RT_gameplayRenderTarget = new RenderTarget2D(p_graphics, 975, 720);
 
             m_W_waterfalls = new WaterfallStandard[4];
-            m_W_waterfallOffsets = new float[4];
+            m_f_waterfallOffsets = new float[4];
 
             for (int i = 0; i < 4; i++)
             {
                 m_W_waterfalls[i] = new WaterfallStandard(Vector2.Zero, 11, (i / (float)4));
-                m_W_waterfallOffsets[i] = c_f_minHeight;
+                m_f_waterfallOffsets[i] = c_f_minHeight;
             }
 
             m_BS_multiply = new BlendState();
@@ -102,7 +102,7 @@ namespace Vellavex.Source.Screens
 
             for (int i = 0; i < 4; i++)
             {
-                m_W_waterfallOffsets[i] = c_f_minHeight;
+                m_f_waterfallOffsets[i] = c_f_minHeight;
             }
 
             m_S_state = State.FadeFromBlack;
@@ -190,19 +190,19 @@ namespace Vellavex.Source.Screens
                         case WinningCondition.Condition.PointLimit:
                             for (int i = 0; i < m_i_playerCount; i++)
                             {
-                                m_W_waterfallOffsets[i] = MathHelper.Clamp(MathHelper.Lerp(c_f_minHeight, c_f_maxHeight, (float)(m_d_currentTime / c_d_fadeRisingTime)), c_f_minHeight - (m_P_players[i].HighScoreData.score / m_f_maxValue) * 210.0f, c_f_minHeight);
+                                m_f_waterfallOffsets[i] = MathHelper.Clamp(MathHelper.Lerp(c_f_minHeight, c_f_maxHeight, (float)(m_d_currentTime / c_d_fadeRisingTime)), c_f_minHeight - (m_P_players[i].HighScoreData.score / m_f_maxValue) * 210.0f, c_f_minHeight);
                             }
                             break;
                         case WinningCondition.Condition.Time:
                             for(int i= 0; i < m_i_playerCount; i++)
                             {
-                                m_W_waterfallOffsets[i] = MathHelper.Clamp(MathHelper.Lerp(c_f_minHeight, c_f_maxHeight, (float)(m_d_currentTime / c_d_fadeRisingTime)), c_f_minHeight - (m_P_players[i].HighScoreData.score / m_f_maxValue) * 210.0f, c_f_minHeight);
+                                m_f_waterfallOffsets[i] = MathHelper.Clamp(MathHelper.Lerp(c_f_minHeight, c_f_maxHeight, (float)(m_d_currentTime / c_d_fadeRisingTime)), c_f_minHeight - (m_P_players[i].HighScoreData.score / m_f_maxValue) * 210.0f, c_f_minHeight);
                             }
                             break;
                         case WinningCondition.Condition.LastFishSwimming:
                             for (int i = 0; i < m_i_playerCount; i++)
                             {
-                                m_W_waterfallOffsets[i] = MathHelper.Clamp(MathHelper.Lerp(c_f_minHeight, c_f_maxHeight, (float)(m_d_currentTime / c_d_fadeRisingTime)), c_f_minHeight - (float)m_P_players[i].HighScoreData.time / m_f_maxValue * 210.0f, c_f_minHeight);
+                                m_f_waterfallOffsets[i] = MathHelper.Clamp(MathHelper.Lerp(c_f_minHeight, c_f_maxHeight, (float)(m_d_currentTime / c_d_fadeRisingTime)), c_f_minHeight - (float)m_P_players[i].HighScoreData.time / m_f_maxValue * 210.0f, c_f_minHeight);
                             }
                             break;
                     }
@@ -303,7 +303,7 @@ namespace Vellavex.Source.Screens
 
             for (int i = 0; i < m_i_playerCount; i++)
             {
-                m_W_waterfalls[i].DrawShader(p_spriteBatch, m_W_waterfallOffsets[i]);
+                m_W_waterfalls[i].DrawShader(p_spriteBatch, m_f_waterfallOffsets[i]);
             }
 
 
@@ -334,7 +334,7 @@ namespace Vellavex.Source.Screens
 
             for (int i = 0; i < m_i_playerCount; i++)
             {
-                m_W_waterfalls[i].Draw(p_spriteBatch, m_W_waterfallOffsets[i]);
+                m_W_waterfalls[i].Draw(p_spriteBatch, m_f_waterfallOffsets[i]);
             }
 
             p_spriteBatch.End();
@@ -356,7 +356,7 @@ namespace Vellavex.Source.Screens
 
             for (int i = 0; i < m_i_playerCount; i++)
             {
-                p_spriteBatch.DrawString(Game1.s_SF_vellavexFont25, m_P_players[i].HighScoreData.name, new Vector2(m_W_waterfalls[i].PositionX - Game1.s_SF_vellavexFont25.MeasureString(m_P_players[i].HighScoreData.name).X * 0.5f, m_W_waterfallOffsets[i] - 70f), m_P_players[i].Color);
+                p_spriteBatch.DrawString(Game1.s_SF_vellavexFont25, m_P_players[i].HighScoreData.name, new Vector2(m_W_waterfalls[i].PositionX - Game1.s_SF_vellavexFont25.MeasureString(m_P_players[i].HighScoreData.name).X * 0.5f, m_f_waterfallOffsets[i] - 70f), m_P_players[i].Color);
             }
 
             Color fadeOffColor;
@@ -422,9 +422,9 @@ namespace Vellavex.Source.Screens
             {
                 for (int i = 0; i < m_i_playerCount; i++)
                 {
-                    int score = (int)MathHelper.Lerp(0, m_f_maxValue, (c_f_minHeight - m_W_waterfallOffsets[i]) / 210.0f);
+                    int score = (int)MathHelper.Lerp(0, m_f_maxValue, (c_f_minHeight - m_f_waterfallOffsets[i]) / 210.0f);
                     string text = score.ToString();
-                    p_spriteBatch.DrawString(Game1.s_SF_brushedOutline, text, new Vector2(m_W_waterfalls[i].PositionX, m_W_waterfallOffsets[i] + 20f), m_P_players[i].Color, 0, new Vector2(Game1.s_SF_brushedOutline.MeasureString(text).X * 0.5f, 0), 0.5f, SpriteEffects.None, 0);
+                    p_spriteBatch.DrawString(Game1.s_SF_brushedOutline, text, new Vector2(m_W_waterfalls[i].PositionX, m_f_waterfallOffsets[i] + 20f), m_P_players[i].Color, 0, new Vector2(Game1.s_SF_brushedOutline.MeasureString(text).X * 0.5f, 0), 0.5f, SpriteEffects.None, 0);
                 }
             }
         }

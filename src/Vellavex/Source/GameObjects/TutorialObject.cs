@@ -10,7 +10,7 @@ namespace Vellavex.Source
     class TutorialObject : Waterfall
     {
         // Static Fields
-        public static Texture2D[] s_v2_texture;
+        public static Texture2D[] s_T_texture;
 
         // Fields
         int m_i_texture;
@@ -30,7 +30,7 @@ namespace Vellavex.Source
 
         public override void Draw(SpriteBatch p_spriteBatch, float p_height)
         {
-            p_spriteBatch.Draw(s_v2_texture[m_i_texture], new Vector2(0.0f, p_height) + m_v2_position, null, Util.ColorWhite, 0.0f, Vector2.Zero, 1.0f, SpriteEffects.None, 1.0f);
+            p_spriteBatch.Draw(s_T_texture[m_i_texture], new Vector2(0.0f, p_height) + m_v2_position, null, Util.ColorWhite, 0.0f, Vector2.Zero, 1.0f, SpriteEffects.None, 1.0f);
         }
     }
 }

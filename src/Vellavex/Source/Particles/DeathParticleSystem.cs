@@ -6,7 +6,7 @@ namespace Vellavex.Source.Particles
 {
     internal class DeathParticleSystem : ParticleSystem
     {
-        double m_f_time;
+        double m_d_time;
         private Vector2 m_v2_direction;
 
         public DeathParticleSystem()

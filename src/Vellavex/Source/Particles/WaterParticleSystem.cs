@@ -13,7 +13,7 @@ namespace Vellavex.Source.Particles
         private bool m_b_randomDirection;
 
         private float multiplier = -1f;
-        private double m_f_time = 0;
+        private double m_d_time = 0;
 
         public WaterParticleSystem(string p_path, Vector2 p_direction, bool p_randomDirection)
         {

@@ -245,10 +245,10 @@ namespace Vellavex.Source.Screens
         {
             if (!m_b_drawAsOverlay)
             {
-                RenderTarget2D foo = ((VellavexMainMenuScreen)m_SC_backward).RenderToRendertarget(p_spriteBatch, p_graphics);
+                RenderTarget2D menuImage = ((VellavexMainMenuScreen)m_SC_backward).RenderToRendertarget(p_spriteBatch, p_graphics);
 
                 p_spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.Opaque);
-                p_spriteBatch.Draw(foo, Vector2.Zero, Util.ColorWhite);
+                p_spriteBatch.Draw(menuImage, Vector2.Zero, Util.ColorWhite);
                 p_spriteBatch.End();
                 
                 p_spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullNone, null, Matrix.CreateTranslation(0, m_f_totalScrollOffset, 0));
@@ -436,9 +436,9 @@ namespace Vellavex.Source.Screens
             return FormattedTime(p_data.time);
         }
 
-        private string FormattedTime(double p_milis)
+        private string FormattedTime(double p_seconds)
         {
-            TimeSpan time = new TimeSpan(0, 0, 0, (int)p_milis, 0);
+            TimeSpan time = new TimeSpan(0, 0, 0, (int)p_seconds, 0);
             string s_time = string.Format("{0:T}", time);
             return s_time;
         }

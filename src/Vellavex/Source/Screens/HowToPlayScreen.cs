@@ -19,12 +19,12 @@ namespace Vellavex.Source.Screens
 
         private const float c_f_scrollSpeed = 300;
 
-        Texture2D m_T_credits01;
-        Texture2D m_T_credits02;
-        Texture2D m_T_credits03;
-        Texture2D m_T_credits04;
-        Texture2D m_T_credits05;
-        Texture2D m_T_credits06;
+        Texture2D m_T_howToPlay01;
+        Texture2D m_T_howToPlay02;
+        Texture2D m_T_howToPlay03;
+        Texture2D m_T_howToPlay04;
+        Texture2D m_T_howToPlay05;
+        Texture2D m_T_howToPlay06;
         Texture2D m_T_scroll;
 
         Vector2 m_v2_pos1;
@@ -47,12 +47,12 @@ namespace Vellavex.Source.Screens
         public HowToPlayScreen(ScreenManager p_screenManager)
             : base(p_screenManager, "How To Play")
         {
-            m_T_credits01 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_01");
-            m_T_credits02 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_02");
-            m_T_credits03 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_03");
-            m_T_credits04 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_04");
-            m_T_credits05 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_05");
-            m_T_credits06 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_06");
+            m_T_howToPlay01 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_01");
+            m_T_howToPlay02 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_02");
+            m_T_howToPlay03 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_03");
+            m_T_howToPlay04 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_04");
+            m_T_howToPlay05 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_05");
+            m_T_howToPlay06 = p_screenManager.Content.Load<Texture2D>("Textures\\how2play\\how2play_06");
             m_T_scroll = p_screenManager.Content.Load<Texture2D>("Textures\\GameModes\\arrowVertical");
 
             m_v2_pos1 = new Vector2();
@@ -149,7 +149,7 @@ namespace Vellavex.Source.Screens
                         m_v2_pos1.Y = m_f_height;
                         float t_color = (float)(m_d_currentTime / 1000);
 
-                        p_spriteBatch.Draw(m_T_credits01, m_v2_pos1, new Color(t_color,t_color,t_color,1));
+                        p_spriteBatch.Draw(m_T_howToPlay01, m_v2_pos1, new Color(t_color,t_color,t_color,1));
 
                         break;
                     }
@@ -157,17 +157,17 @@ namespace Vellavex.Source.Screens
                 case State.BeginningToScroll:
                     {
                         m_v2_pos1.Y = 0;
-                        p_spriteBatch.Draw(m_T_credits01, m_v2_pos1, Util.ColorWhite);
+                        p_spriteBatch.Draw(m_T_howToPlay01, m_v2_pos1, Util.ColorWhite);
                         m_v2_pos1.Y += 720;
-                        p_spriteBatch.Draw(m_T_credits02, m_v2_pos1, Util.ColorWhite);
+                        p_spriteBatch.Draw(m_T_howToPlay02, m_v2_pos1, Util.ColorWhite);
                         m_v2_pos1.Y += 720;
-                        p_spriteBatch.Draw(m_T_credits03, m_v2_pos1, Util.ColorWhite);
+                        p_spriteBatch.Draw(m_T_howToPlay03, m_v2_pos1, Util.ColorWhite);
                         m_v2_pos1.Y += 720;
-                        p_spriteBatch.Draw(m_T_credits04, m_v2_pos1, Util.ColorWhite);
+                        p_spriteBatch.Draw(m_T_howToPlay04, m_v2_pos1, Util.ColorWhite);
                         m_v2_pos1.Y += 720;
-                        p_spriteBatch.Draw(m_T_credits05, m_v2_pos1, Util.ColorWhite);
+                        p_spriteBatch.Draw(m_T_howToPlay05, m_v2_pos1, Util.ColorWhite);
                         m_v2_pos1.Y += 720;
-                        p_spriteBatch.Draw(m_T_credits06, m_v2_pos1, Util.ColorWhite);
+                        p_spriteBatch.Draw(m_T_howToPlay06, m_v2_pos1, Util.ColorWhite);
 
                         break;
                     }

@@ -34,7 +34,7 @@ namespace Vellavex.Source.Screens
         private Rectangle m_R_paperBackground;
         private Rectangle m_R_paperBackgroundSource;
 
-        private BlendState m_BS_multiply;        private BlendState m_BS_alphaBlend;
+        private BlendState m_BS_multiply;        private BlendState m_BS_nonPremultiplied;
         private State m_S_state;
         private PaperBackground m_PB_paperBackground;
         private Camera2D m_C_camera;
@@ -96,7 +96,7 @@ namespace Vellavex.Source.Screens
             m_BS_multiply.AlphaSourceBlend = Blend.Zero;
             m_BS_multiply.ColorDestinationBlend = Blend.SourceColor;
             m_BS_multiply.AlphaDestinationBlend = Blend.SourceColor;
-            m_BS_alphaBlend = BlendState.NonPremultiplied;
+            m_BS_nonPremultiplied = BlendState.NonPremultiplied;
             m_RT_multiplyTarget = new RenderTarget2D(p_graphics, 640, 720);
             m_T_textures = new Texture2D[13]
             {
@@ -321,7 +321,7 @@ namespace Vellavex.Source.Screens
                     p_spriteBatch.End();
                     p_graphics.SetRenderTarget(m_RT_multiplyTarget);
                     p_graphics.Clear(Util.ColorWhite);
-                    p_spriteBatch.Begin(SpriteSortMode.Immediate, m_BS_alphaBlend, SamplerState.LinearClamp, DepthStencilState.None,RasterizerState.CullNone, null, m_C_cameraRendertarget.SpriteBatchMatrix);
+                    p_spriteBatch.Begin(SpriteSortMode.Immediate, m_BS_nonPremultiplied, SamplerState.LinearClamp, DepthStencilState.None,RasterizerState.CullNone, null, m_C_cameraRendertarget.SpriteBatchMatrix);
                     p_spriteBatch.Draw(m_T_textures[0], m_v2_picturePositions[0], Util.ColorWhite);
                     p_spriteBatch.End();
                     p_graphics.SetRenderTarget(null);
@@ -330,7 +330,7 @@ namespace Vellavex.Source.Screens
                     p_spriteBatch.Draw(m_T_textureBackgroundSky, new Rectangle(0, 0, (int)ScreenManager.s_SM_screenManager.ScreenWidth, (int)ScreenManager.s_SM_screenManager.ScreenHeight), null, Util.ColorWhite, 0f, Vector2.Zero, SpriteEffects.None, 1f);
                     p_spriteBatch.End();
                     
-                    p_spriteBatch.Begin(SpriteSortMode.BackToFront, m_BS_alphaBlend, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullNone, null, m_C_camera.SpriteBatchMatrix);
+                    p_spriteBatch.Begin(SpriteSortMode.BackToFront, m_BS_nonPremultiplied, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullNone, null, m_C_camera.SpriteBatchMatrix);
                     m_PSA_scroll.Draw(p_spriteBatch, m_v2_scrollPosition.Y, 0, 1f);
                     
                     m_R_paperBackgroundSource.Height = m_R_paperBackground.Height = m_T_paperBackgrounds[0].Height;
@@ -359,7 +359,7 @@ namespace Vellavex.Source.Screens
                     
                     p_graphics.SetRenderTarget(m_RT_multiplyTarget);
                     p_graphics.Clear(Util.ColorWhite);
-                    p_spriteBatch.Begin(SpriteSortMode.Immediate, m_BS_alphaBlend, SamplerState.LinearClamp, DepthStencilState.None,RasterizerState.CullNone, null, m_C_cameraRendertarget.SpriteBatchMatrix);
+                    p_spriteBatch.Begin(SpriteSortMode.Immediate, m_BS_nonPremultiplied, SamplerState.LinearClamp, DepthStencilState.None,RasterizerState.CullNone, null, m_C_cameraRendertarget.SpriteBatchMatrix);
                     
                     // Upper Flow
                     p_spriteBatch.Draw(m_T_textures[0], m_v2_picturePositions[0], Util.ColorWhite);
@@ -407,7 +407,7 @@ namespace Vellavex.Source.Screens
                     p_spriteBatch.Draw(m_T_textureBackgroundSky, new Rectangle(0, 0, (int)ScreenManager.s_SM_screenManager.ScreenWidth, (int)ScreenManager.s_SM_screenManager.ScreenHeight), null, Util.ColorWhite, 0f, Vector2.Zero, SpriteEffects.None, 1f);
                     p_spriteBatch.End();
                     
-                    p_spriteBatch.Begin(SpriteSortMode.BackToFront, m_BS_alphaBlend, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullNone, null, m_C_camera.SpriteBatchMatrix);
+                    p_spriteBatch.Begin(SpriteSortMode.BackToFront, m_BS_nonPremultiplied, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullNone, null, m_C_camera.SpriteBatchMatrix);
                     m_PSA_scroll.Draw(p_spriteBatch, m_v2_scrollPosition.Y, 0, 1f);
                     
                     m_PB_paperBackground.Draw(p_spriteBatch, m_C_camera.PositionY, c_f_initialCameraGameplayOffset);
