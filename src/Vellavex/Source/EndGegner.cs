@@ -383,7 +383,7 @@ namespace Vellavex.Source
             p_spriteBatch.Draw(m_T_texture[0], new Vector2((float)Menu.ScreenManager.s_SM_screenManager.ScreenWidthOver2, p_offset + (float)Menu.ScreenManager.s_SM_screenManager.ScreenHeight - 70), null, Util.ColorWhite, 0f, new Vector2(m_T_texture[0].Width * 0.5f, m_T_texture[0].Height), 1f, SpriteEffects.None, 0.1f);
             p_spriteBatch.Draw(m_T_texture[1], new Rectangle((int)((float)Menu.ScreenManager.s_SM_screenManager.ScreenWidthOver2 - m_T_texture[1].Width * 0.5f),
                 (int)((int)p_offset + Menu.ScreenManager.s_SM_screenManager.ScreenHeight - m_T_texture[0].Height * 0.5f - 40),
-                (int)((m_T_texture[1].Width / 3f) * m_i_hits),
+                (int)((m_T_texture[1].Width / (float)c_i_initialLives) * m_i_hits),
                 m_T_texture[1].Height), Util.ColorWhite);
 
             switch (m_HS_hintState)

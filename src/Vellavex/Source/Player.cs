@@ -336,7 +336,7 @@ namespace Vellavex.Source
                 m_SS_spriteSheet.SourceRectangle("idle_01").Height * 0.5f
             );
 
-            m_R_rectangle = new Rectangle(0, 0, 20, 40);
+            m_R_rectangle = new Rectangle(0, 0, c_i_collisionWidthNormal, 40);
 
             m_K_oldKeyboard = new KeyboardState();
             #endregion

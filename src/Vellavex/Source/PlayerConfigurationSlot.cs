@@ -16,7 +16,7 @@ namespace Vellavex.Source
                                                         new Color(0, 255, 255, 255),
                                                         new Color(127, 0, 255, 255),
                                                         new Color(255, 1, 76, 255)};
-        public static bool[] s_b_colorTaken = new bool[7];
+        public static bool[] s_b_colorTaken = new bool[s_C_colors.Length];
         private const float c_f_width = 150;
         private const float c_f_height = 150;
 

@@ -21,7 +21,7 @@ namespace Vellavex.Source
         public const float c_f_cloudRadius = 30;
         public const float c_f_size = 45;
         public const float c_f_width = 35;
-        public static Rectangle s_R_rectangle = new Rectangle(0, 0, 35, 45);
+        public static Rectangle s_R_rectangle = new Rectangle(0, 0, (int)c_f_width, (int)c_f_size);
         public static Rectangle s_R_source = new Rectangle(0, 0, 0, 0); 
         public static Vector2 s_v2_displaceOffset;
 

@@ -39,12 +39,12 @@ namespace Vellavex.Source
             m_W_lanes = new WaterfallStandard[p_lanes];
             for (int i = 0; i < p_lanes; i++)
             {
-                p_positionLocal.X = f_xStart + i * 35f * 0.85f;
+                p_positionLocal.X = f_xStart + i * c_f_width * 0.85f;
                 m_W_lanes[i] = new WaterfallStandard(p_positionLocal, i_length, (0.5f + i) * (1f/p_lanes));
                 m_W_lanes[i].m_C_color.R = (byte)((float)(i) / (float)p_lanes * 255);
                 m_W_lanes[i].m_C_color.G = (byte)(1f / (float)p_lanes * 255);
             }
-            m_R_rectangle = new Rectangle((int)(m_v2_position.X - 35f * p_lanes / 2), 0, 35 * p_lanes, 45 * i_length);
+            m_R_rectangle = new Rectangle((int)(m_v2_position.X - c_f_width * p_lanes / 2), 0, (int)c_f_width * p_lanes, (int)c_f_size * i_length);
         }
 
         public override void Initialize()

@@ -260,7 +260,7 @@ namespace Vellavex.Source.Screens
 
 			m_P_pattern1 = new PatternPreset(0);
 			m_P_pattern2 = new PatternPreset(1);
-			m_P_pattern0 = new PatternPreset(2);
+			m_P_pattern0 = new PatternPreset(PatternPreset.c_i_firstEasyPattern);
 
 			m_P_pattern1.Position = -75;
 			m_P_pattern2.Position = m_P_pattern1.Position - m_P_pattern1.Height;
@@ -1038,14 +1038,14 @@ namespace Vellavex.Source.Screens
 						if(m_PS_paperScroll.IsLowerThanTutorial)
 						{
 							m_C_camera.PositionY += (highest + 625 - m_C_camera.PositionY) * 0.05f;
-							if(m_PS_paperScroll.Position.Y + m_C_camera.PositionY < 729.00006f)
+							if(m_PS_paperScroll.Position.Y + m_C_camera.PositionY < PaperScroll.c_f_desiredDistanceToScreenTop)
 							{
-								m_C_camera.PositionY = -(m_PS_paperScroll.Position.Y - 729.00006f);
+								m_C_camera.PositionY = -(m_PS_paperScroll.Position.Y - PaperScroll.c_f_desiredDistanceToScreenTop);
 							}
 						}
 						else
 						{
-							float y = -m_PS_paperScroll.Position.Y + 729.00006f;
+							float y = -m_PS_paperScroll.Position.Y + PaperScroll.c_f_desiredDistanceToScreenTop;
 							if(y - m_C_camera.PositionY > 0)
 							{
 								m_C_camera.PositionY = y;
@@ -1216,7 +1216,7 @@ namespace Vellavex.Source.Screens
 					&& WinningCondition.GetWinningCondition() != WinningCondition.Condition.Endless)
 				|| m_i_PatternsTillEndgegner == int.MaxValue)
 				{
-					id = m_R_random.Next( 2, PatternPreset.s_PP_patterns.Length - 4 );
+					id = m_R_random.Next( PatternPreset.c_i_firstEasyPattern, PatternPreset.s_PP_patterns.Length - 4 );
 				}
 				else if(WinningCondition.GetWinningCondition() == WinningCondition.Condition.Endless)
 				{
@@ -1224,15 +1224,15 @@ namespace Vellavex.Source.Screens
 					float curWeight = (float)m_R_random.NextDouble() * 100;
 					if(curWeight < s_f_patternWeights[index, 0])
 					{
-						id = m_R_random.Next(2, 24);
+						id = m_R_random.Next(PatternPreset.c_i_firstEasyPattern, PatternPreset.c_i_firstMediumPattern);
 					}
 					else if(curWeight < s_f_patternWeights[index, 1])
 					{
-						id = m_R_random.Next(24, 27);
+						id = m_R_random.Next(PatternPreset.c_i_firstMediumPattern, PatternPreset.c_i_firstHardPattern);
 					}
 					else
 					{
-						id = m_R_random.Next(27, 31);
+						id = m_R_random.Next(PatternPreset.c_i_firstHardPattern, PatternPreset.c_i_firstEndbossPattern);
 					}
 				}
 				else
@@ -1241,15 +1241,15 @@ namespace Vellavex.Source.Screens
 					float curWeight = (float)m_R_random.NextDouble() * 100;
 					if(curWeight < s_f_patternWeights[index, 0])
 					{
-						id = m_R_random.Next(2, 24);
+						id = m_R_random.Next(PatternPreset.c_i_firstEasyPattern, PatternPreset.c_i_firstMediumPattern);
 					}
 					else if(curWeight < s_f_patternWeights[index, 1])
 					{
-						id = m_R_random.Next(24, 27);
+						id = m_R_random.Next(PatternPreset.c_i_firstMediumPattern, PatternPreset.c_i_firstHardPattern);
 					}
 					else
 					{
-						id = m_R_random.Next(27, 31);
+						id = m_R_random.Next(PatternPreset.c_i_firstHardPattern, PatternPreset.c_i_firstEndbossPattern);
 					}
 				}
 			}
@@ -1257,7 +1257,7 @@ namespace Vellavex.Source.Screens
 			{
 				if( m_i_PatternsTillEndgegner % 3 == 0 )
 				{
-					id = 31;
+					id = PatternPreset.c_i_firstEndbossPattern;
 				}
 				else if( m_i_PatternsTillEndgegner % 3 == -1 )
 				{
@@ -1265,7 +1265,7 @@ namespace Vellavex.Source.Screens
 				}
 				else
 				{
-					id = 32;
+					id = PatternPreset.c_i_firstEndbossPattern + 1;
 				}
 			}
 

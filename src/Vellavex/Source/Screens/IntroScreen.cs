@@ -79,7 +79,7 @@ namespace Vellavex.Source.Screens
             m_PSA_scroll = new PaperScrollAnimation(); 
             m_v2_scrollPosition = new Vector2(m_SM_ScreenManager.ScreenWidthOver2, m_SM_ScreenManager.ScreenHeightOver2);
             m_f_scrollStart = m_v2_scrollPosition.Y;
-            m_f_scrollDestination = 729.00006f;
+            m_f_scrollDestination = PaperScroll.c_f_desiredDistanceToScreenTop;
             m_T_paperBackgrounds = new Texture2D[2]
             {
                 p_screenManager.Content.Load<Texture2D>(@"Textures\paperBackground_start"),
@@ -222,7 +222,7 @@ namespace Vellavex.Source.Screens
                     if (m_C_cameraGameplay.PositionY < 0)
                     {
                         m_S_state = State.PlayerBounce;
-                        m_v2_playerVelocity.Y = -400f;
+                        m_v2_playerVelocity.Y = Player.c_f_startAcceleration;
                     }
                 }
                     break;
@@ -231,9 +231,9 @@ namespace Vellavex.Source.Screens
                     double dt = p_gameTime.ElapsedGameTime.TotalSeconds;
                     Waterfall.Update(p_gameTime, (float)dt, m_C_cameraGameplay.PositionY);
                     
-                    m_v2_playerVelocity.Y += 17f;
+                    m_v2_playerVelocity.Y += Player.c_f_gravity;
                     m_v2_playerPosition.Y += m_v2_playerVelocity.Y * (float)dt;
-                    m_v2_playerVelocity.Y *= 0.985f;
+                    m_v2_playerVelocity.Y *= Player.c_f_velocityDumpY;
                     if (m_v2_playerPosition.Y + 35 > (m_v2_picturePositions[5].Y + c_f_initialCameraGameplayOffset + 600) && m_v2_playerVelocity.Y > 0)
                     {
                         m_SM_ScreenManager.SetCurrentScreen(m_LSc_forward[0]);

@@ -288,9 +288,9 @@ namespace Vellavex.Source.Screens
 				{
 					case PausedState.FadingIn:
 						m_d_pauseTime += p_gameTime.ElapsedGameTime.TotalMilliseconds;
-						m_v2_pausePosition.Y = MathHelper.Lerp(m_f_pauseStartY, m_f_pauseEndY, (float)(m_d_pauseTime / 500.0f));
-						m_C_colorPause.A = (byte)(255 * MathHelper.Lerp(0, 0.8f, (float)(m_d_pauseTime / 500.0f)));
-						if(m_d_pauseTime >= 500)
+						m_v2_pausePosition.Y = MathHelper.Lerp(m_f_pauseStartY, m_f_pauseEndY, (float)(m_d_pauseTime / GameScreen02.c_d_pauseFadeTime));
+						m_C_colorPause.A = (byte)(255 * MathHelper.Lerp(0, 0.8f, (float)(m_d_pauseTime / GameScreen02.c_d_pauseFadeTime)));
+						if(m_d_pauseTime >= GameScreen02.c_d_pauseFadeTime)
 						{
 							m_PS_pausedState = PausedState.HandleInput;
 							m_d_pauseTime = 0;
@@ -298,9 +298,9 @@ namespace Vellavex.Source.Screens
 						break;
 					case PausedState.Continue:
 						m_d_pauseTime += p_gameTime.ElapsedGameTime.TotalMilliseconds;
-						m_v2_pausePosition.Y = MathHelper.Lerp(m_f_pauseEndY, m_f_pauseStartY, (float)(m_d_pauseTime / 500.0f));
-						m_C_colorPause.A = (byte)(255 * MathHelper.Lerp(0.8f, 0, (float)(m_d_pauseTime / 500.0f)));
-						if(m_d_pauseTime >= 500)
+						m_v2_pausePosition.Y = MathHelper.Lerp(m_f_pauseEndY, m_f_pauseStartY, (float)(m_d_pauseTime / GameScreen02.c_d_pauseFadeTime));
+						m_C_colorPause.A = (byte)(255 * MathHelper.Lerp(0.8f, 0, (float)(m_d_pauseTime / GameScreen02.c_d_pauseFadeTime)));
+						if(m_d_pauseTime >= GameScreen02.c_d_pauseFadeTime)
 						{
 							m_b_paused = false;
 							m_d_pauseTime = 0;
