@@ -673,7 +673,7 @@ namespace Vellavex.Source
                                     m_i_currentTextureFrame = m_i_currentTrickStartFrame + (int)(m_f_trickValue * m_i_currentTrickFrameCount);
                                     m_f_trickValue = (float)((p_gameTime.TotalGameTime.TotalMilliseconds - m_d_trickStart) / c_d_trickDuration);
                                     m_P_particlesRainbow.AddParticles(m_v2_position, 1);
-                                    m_R_rainbow.AddSnapshotOf(this, (int)(50.0f), c_f_normalAcceleration);
+                                    m_R_rainbow.AddSnapshotOf(this, 50.0f, c_f_normalAcceleration);
                                     //Trick ist am Ende
                                     if (m_f_trickValue >= 1.0f)
                                     {
@@ -1359,8 +1359,7 @@ namespace Vellavex.Source
             {
                 if (m_i_requestedTrickCount == 0)
                 {
-                    float i = MathHelper.Lerp(1.0f, 0.5f, m_f_trickValue);
-                    return i;
+                    return MathHelper.Lerp(1.0f, 0.5f, m_f_trickValue);
                 }
                 else
                 {

@@ -240,8 +240,7 @@ namespace Vellavex.Source
         public bool WasPlayerHere(int p_index)
         {
             
-            bool wasPlayerHere = m_b_wasPlayerInWaterfall[p_index];
-            return wasPlayerHere;
+            return m_b_wasPlayerInWaterfall[p_index];
         }
 
 

@@ -302,7 +302,6 @@ namespace Vellavex.Source
         {
 
             Rectangle Rectangle = s_R_rectangle;
-            Rectangle Source = s_R_source;
             Rectangle.Y += (int)(s_R_rectangle.Height * p_min);
             Rectangle.Height =(int)( p_length* s_R_rectangle.Height)+1;
 
@@ -315,7 +314,6 @@ namespace Vellavex.Source
         {
 
             Rectangle Rectangle = s_R_rectangle;
-            Rectangle Source = s_R_source;
             Rectangle.Y += (int)(s_R_rectangle.Height * p_min);
             Rectangle.Height = (int)(p_length * s_R_rectangle.Height) + 1;
 

@@ -289,7 +289,7 @@ namespace Vellavex.Source.Screens
         {
             p_spriteBatch.End();
 
-            p_graphics.Textures[3] = (Texture)Waterfall.s_SS_verlauf.Texture;
+            p_graphics.Textures[3] = Waterfall.s_SS_verlauf.Texture;
 
             // Render Differentmap
             p_graphics.SetRenderTarget(m_RT_waterRenderTarget);

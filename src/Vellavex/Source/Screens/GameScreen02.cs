@@ -1364,10 +1364,10 @@ namespace Vellavex.Source.Screens
 			float drawHeight = MathHelper.Clamp( m_C_camera.PositionY + m_PS_paperScroll.Position.Y - m_PS_paperScroll.Height * 0.5f + 32, 0,
 												 m_RT_renderTargetGameplay.Height);
 
-			p_spriteBatch.Draw( (Texture2D)m_RT_renderTargetGameplay,
+			p_spriteBatch.Draw( m_RT_renderTargetGameplay,
 								new Vector2( 320 + m_RT_renderTargetGameplay.Width * ( 1.0f - m_C_camera.Zoom ) * 0.5f, 0 ),
 								new Rectangle( (int)( ( m_RT_renderTargetGameplay.Width * ( 1.0f - m_C_camera.Zoom ) * 0.5f ) ), 0,
-											   (int)( ( m_RT_renderTargetGameplay.Width * m_C_camera.Zoom ) ), (int)(Math.Ceiling( (double)drawHeight ) ) ),
+											   (int)( ( m_RT_renderTargetGameplay.Width * m_C_camera.Zoom ) ), (int)(Math.Ceiling( drawHeight ) ) ),
 								Color.White );
 			p_spriteBatch.End();
 

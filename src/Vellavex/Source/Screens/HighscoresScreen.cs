@@ -439,8 +439,7 @@ namespace Vellavex.Source.Screens
         private string FormattedTime(double p_seconds)
         {
             TimeSpan time = new TimeSpan(0, 0, 0, (int)p_seconds, 0);
-            string s_time = string.Format("{0:T}", time);
-            return s_time;
+            return string.Format("{0:T}", time);
         }
     }
 
