@@ -11,7 +11,7 @@ using Xunit;
 namespace Vellavex.Tests
 {
     /// <summary>
-    /// The single-player jobs through the screens as Game1 joins them: mode choice, intro, gameplay, pause,
+    /// Single player through the screens as Game1 joins them: mode choice, intro, gameplay, pause,
     /// game over, the trial's end of Story and (full game) Endless, Survival and the outro.
     /// </summary>
     public class SinglePlayerTests
